@@ -163,24 +163,24 @@ namespace KNmIcaltBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            #region Parametros
-
-            object[] parametros;
-
-            if (!(Data is DBNull))
-                parametros = (object[])Data;
-            else
-            {
-                parametros = new object[1];
-                parametros[0] = "";
-            }
-
-            #endregion
+            object[] parametros = null;
 
             #region Metodo
 
             try
             {
+                #region Parametros
+
+                if (!(Data is DBNull))
+                    parametros = (object[])Data;
+                else
+                {
+                    parametros = new object[1];
+                    parametros[0] = "";
+                }
+
+                #endregion
+
                 return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (FaultException ex)
