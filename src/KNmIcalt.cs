@@ -353,13 +353,14 @@ namespace KNmIcaltBD
 
         /// <summary>
         /// Rebuilds the channel from the saved address values and logs in again with the saved
-        /// payload. A login result of 1 counts as failure and is thrown with the server's error
-        /// text; any other value lets the retry go ahead.
+        /// payload. A login result of 1, or a lost connection or timeout during the login (its
+        /// output set to 0), counts as failure and is thrown with the error text; otherwise the
+        /// retry goes ahead.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
 
         }
@@ -370,8 +371,9 @@ namespace KNmIcaltBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replacing the channel does not close the previous one, so a faulted channel is
-            // simply dropped.
+            // The previous channel is aborted before it is replaced, since it may be faulted.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmIcaltWCF>(valueA, valueB).Channel;
         }
 
