@@ -17,7 +17,6 @@ namespace AppServer
         static string baseDatos;
 
         bool sesionIniciada;
-        object empresa;
         readonly Dictionary<string, object> parametros = new Dictionary<string, object>();
 
         #region Servidor
@@ -211,7 +210,6 @@ namespace AppServer
         {
             Registrar("AsignaEmpresa", pDataIN[0]);
             VerificarSesion();
-            empresa = pDataIN[0];
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
