@@ -1,8 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Diagnostics.Contracts;
 using System.ServiceModel;
-using System.ServiceModel.Configuration;
 
 namespace KNmIcaltBD.ServiceReference
 {
