@@ -110,7 +110,7 @@ namespace KNmIcaltBD
                 Params = "";
 
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parametros = (object[])Params;
             else
             {
@@ -395,13 +395,11 @@ namespace KNmIcaltBD
             {
                 g_data_in = p_data_in;
 
+                object[] dataOUT;
                 // The input must be an object array; any other value makes the cast fail, and that
                 // is rethrown as a COMException.
-                object[] p_data_in2 = (object[])p_data_in;
-                object[] p_data_out2;
-
-                int answer = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
-                p_data_out = p_data_out2;
+                int answer = com.ProgramLogin((object[])p_data_in, out dataOUT, out p_txtError);
+                p_data_out = dataOUT;
                 return answer;
 
             }
@@ -564,10 +562,9 @@ namespace KNmIcaltBD
             try
             {
 
-                object[] prog = (object[])pArrPrograma;
                 object[] dataOUT;
 
-                com.BuscarPathProgramaArreglo(prog, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
                 pDataOUT = dataOUT;
 
             }
@@ -600,9 +597,7 @@ namespace KNmIcaltBD
         {
             try
             {
-                object[] conversion = (object[])pDataIN;
-                int answer = com.GenerarRMT(conversion);
-                return answer;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -633,8 +628,7 @@ namespace KNmIcaltBD
         {
             try
             {
-                object[] conversion = (object[])pDataIN;
-                com.AsignaEmpresa(conversion);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -670,10 +664,9 @@ namespace KNmIcaltBD
         {
             try
             {
-                object[] parametros = (object[])pDataIN;
                 object[] dataOUT;
 
-                int answer = com.EjecutarSQL(parametros, out dataOUT, out pStError);
+                int answer = com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return answer;
 
@@ -687,9 +680,8 @@ namespace KNmIcaltBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                object[] parametros = (object[])pDataIN;
                 object[] dataOUT;
-                int answer = com.EjecutarSQL(parametros, out dataOUT, out pStError);
+                int answer = com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return answer;
 
@@ -698,9 +690,8 @@ namespace KNmIcaltBD
             {
 
                 InicializaServer();
-                object[] parametros = (object[])pDataIN;
                 object[] dataOUT;
-                int answer = com.EjecutarSQL(parametros, out dataOUT, out pStError);
+                int answer = com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return answer;
 
