@@ -365,7 +365,7 @@ namespace KNmIcaltBD
 
         }
         #endregion
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -431,7 +431,7 @@ namespace KNmIcaltBD
         }
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         /// <summary>
         /// DBNull input is sent as a one-element array holding an empty string. No reconnect is
@@ -483,7 +483,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public DateTime BuscarFechaServidor()
         {
@@ -520,7 +520,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public void ActualizarSalidas(string pStCodProg)
         {
@@ -554,7 +554,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public void BuscarPathProgramaArreglo(object pArrPrograma,
         string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
@@ -591,7 +591,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public int GenerarRMT(object pDataIN)
         {
@@ -622,7 +622,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         public void AsignaEmpresa(object pDataIN)
         {
@@ -654,7 +654,7 @@ namespace KNmIcaltBD
 
         #endregion
 
-        #region INmIcalt Members
+        #region IKNmIcalt Members
 
         /// <summary>
         /// On a lost connection or a timeout the statement runs again after reconnecting, so a
